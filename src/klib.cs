@@ -1662,8 +1662,9 @@ namespace raltador
                 //удаление пиков,связанных с первой группой
                 for (int lu = 0; lu < ele.ToArray().Length; lu++)
                 {
-                    // Removes by value from peaks. highs is not changed, so indices into highs for
-                    // the second group no longer line up with peaks.
+                    // Removes by value from peaks, and the height at the same index from highs, so
+                    // that indices into highs for the second group still line up with peaks.
+                    if (peaks.Contains(ele[lu])) highs.RemoveAt(peaks.IndexOf(ele[lu]));
                     peaks.Remove(ele[lu]);
                 }
 

@@ -182,4 +182,14 @@ public class KlibTests
         Assert.Equal(1, shares.Sum());
         Assert.Equal(new double[15], Call<double[]>("norm", new double[15]));
     }
+
+    [Fact]
+    public void ElemSeedsTheSecondGroupByTheHeightsOfTheRemainingPeaks()
+    {
+        // The first group is 100 and 300 (height 3). Of 200 (height 1) and 400 (height 2), the
+        // higher one, 400, seeds the second group; 200 is too low to join it.
+        IList<IList<int>> groups = Call<IList<IList<int>>>("Elem", new List<int> { 100, 200, 300, 400 }, new List<double> { 3, 1, 3, 2 });
+        Assert.Equal(new[] { 100, 300 }, groups[0]);
+        Assert.Equal(new[] { 400 }, groups[1]);
+    }
 }
