@@ -31,6 +31,28 @@ public class KlibTests
         return bitmap;
     }
 
+    // A 50 px square wave under 100 px blocks of 5 px bands, each block 60% like the one before,
+    // with 30 px plain margins and grain. Only the 100 px shift is in the first peak group, so
+    // the width has to come from the second group.
+    static Bitmap DriftingStripes()
+    {
+        Random random = new Random(3);
+        double[] bands = new double[20];
+        Bitmap bitmap = new Bitmap(500, 500);
+        for (int x = 0; x < 500; x++)
+        {
+            if (x % 5 == 0)
+                bands[x % 100 / 5] = x < 100 ? 2 * random.NextDouble() - 1 : 0.6 * bands[x % 100 / 5] + 0.8 * (2 * random.NextDouble() - 1);
+            int column = x < 30 || x >= 470 ? 128 : (int)(128 + (x % 50 < 25 ? 15 : -15) + 60 * bands[x % 100 / 5]);
+            for (int y = 0; y < 500; y++)
+            {
+                int grey = Math.Max(0, Math.Min(255, column + random.Next(-10, 11)));
+                bitmap.SetPixel(x, y, Color.FromArgb(grey, grey, grey));
+            }
+        }
+        return bitmap;
+    }
+
     static double[] Extract(Bitmap bitmap)
     {
         using (bitmap)
@@ -77,6 +99,7 @@ public class KlibTests
     public void RepeatWidthOfStripesIsTheirPeriod()
     {
         Assert.Equal(50, Stripes.Value[46]);
+        Assert.Equal(100, Extract(DriftingStripes())[46]);
     }
 
     [Fact]
