@@ -41,9 +41,10 @@ public class KlibTests
         Bitmap bitmap = new Bitmap(500, 500);
         for (int x = 0; x < 500; x++)
         {
+            int band = x % 100 / 5;
             if (x % 5 == 0)
-                bands[x % 100 / 5] = x < 100 ? 2 * random.NextDouble() - 1 : 0.6 * bands[x % 100 / 5] + 0.8 * (2 * random.NextDouble() - 1);
-            int column = x < 30 || x >= 470 ? 128 : (int)(128 + (x % 50 < 25 ? 15 : -15) + 60 * bands[x % 100 / 5]);
+                bands[band] = x < 100 ? 2 * random.NextDouble() - 1 : 0.6 * bands[band] + 0.8 * (2 * random.NextDouble() - 1);
+            int column = x < 30 || x >= 470 ? 128 : (int)(128 + (x % 50 < 25 ? 15 : -15) + 60 * bands[band]);
             for (int y = 0; y < 500; y++)
             {
                 int grey = Math.Max(0, Math.Min(255, column + random.Next(-10, 11)));
